@@ -107,6 +107,8 @@ namespace DrasaVia
                             _is_complete = true;
                             return;
                         }
+
+                        _progress = (i + 1) * 100 / file_cnt;
                     }
                 }
 
@@ -289,6 +291,7 @@ namespace DrasaVia
                     continue;
                 }
             }
+            res.Close();
 
 
             //수신된 버퍼 리졸브 구성
