@@ -272,7 +272,7 @@ namespace DrasaVia
                 recv_space -= read_len;
                 total_read += read_len;
 
-                if (read_len == 0)
+                if (read_len == 0 || recv_space == 0)
                 {
                     list_buf.Add(buf);
                     list_size.Add(this_read);

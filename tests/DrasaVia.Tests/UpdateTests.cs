@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -95,14 +96,16 @@ namespace DrasaVia.Tests
             using (Deploy deploy = new Deploy(version_xml))
             {
                 File.Copy(Path.Combine(Deploy.BinDir, "FenvolixMsng.zip"), Path.Combine(deploy.Root, "ods", "FenvolixMsng.zip"));
-                deploy.AddZip("res.zip", "b.txt", "img");
+                // 4096 바이트가 넘는 패키지
+                String img = String.Concat(Enumerable.Range(0, 400).Select(i => Guid.NewGuid().ToString()));
+                deploy.AddZip("res.zip", "b.txt", img);
                 String target = Path.Combine(Deploy.BinDir, deploy.Host.Replace(":", "_"));
                 try
                 {
                     String output = Run("normal", deploy.Host, "127.0.0.1", "9000", "alice", "secret", "ko");
                     Assert.Contains("normal logon 127.0.0.1 9000 alice secret ko", output);
                     Assert.True(File.Exists(Path.Combine(target, "FenvolixMsng.exe")));
-                    Assert.Equal("img", File.ReadAllText(Path.Combine(target, "res", "img", "b.txt")));
+                    Assert.Equal(img, File.ReadAllText(Path.Combine(target, "res", "img", "b.txt")));
                     Assert.Equal(version_xml, File.ReadAllText(Path.Combine(target, "version.xml")));
 
                     // 같은 버전이면 아무것도 받지 않는다
