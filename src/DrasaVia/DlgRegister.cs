@@ -74,7 +74,7 @@ namespace DrasaVia
                     @"SOFTWARE\Classes\" + protocol + @"\shell\open\command");
 
                 // 실행 시 전체 File Path가 Argument가 된다. 실행 시 File Path를 넘기지 않으려면 %1을 빼면 된다.
-                rk.SetValue("", application + " \"%1\"");
+                rk.SetValue("", "\"" + application + "\" \"%1\"");
 
 
                 if (registry.OpenSubKey(@"SOFTWARE\Wow6432Node\Classes") != null) // x64 인 경우는 아래 레지스트리도 등록 시킴
@@ -104,7 +104,7 @@ namespace DrasaVia
                         @"SOFTWARE\Wow6432Node\Classes\" + protocol + @"\shell\open\command");
 
                     // 실행 시 전체 File Path가 Argument가 된다. 실행 시 File Path를 넘기지 않으려면 %1을 빼면 된다.
-                    rk.SetValue("", application + " \"%1\"");
+                    rk.SetValue("", "\"" + application + "\" \"%1\"");
                 }
             }
             catch (UnauthorizedAccessException)

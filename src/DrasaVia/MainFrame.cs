@@ -3,6 +3,7 @@ using System.IO;
 using System.Diagnostics;
 
 using System.Threading;
+using System.Text.RegularExpressions;
 
 
 
@@ -55,7 +56,7 @@ namespace DrasaVia
                     {
                         _update_target_path = String.Format("{0}{1}\\",
                             AppDomain.CurrentDomain.BaseDirectory,
-                            _update_server_url.Replace("/", "_").Replace(":", "_")
+                            _update_server_url.Replace("/", "_").Replace("\\", "_").Replace(":", "_")
                             );
                     }
                     else
@@ -63,7 +64,7 @@ namespace DrasaVia
                         String program_file_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + "\\FenvolixSystem\\";
                         _update_target_path = String.Format("{0}{1}\\",
                             program_file_path,
-                            _update_server_url.Replace("/", "_").Replace(":", "_")
+                            _update_server_url.Replace("/", "_").Replace("\\", "_").Replace(":", "_")
                             );
                     }
 
@@ -116,22 +117,22 @@ namespace DrasaVia
                 
                 String args = _update_target_path + "FenvolixMsng.exe";
                 
-                String params_val = String.Format("{0} logon \"{1}\" {2} {3} \"{4}\" {5}",
-                                        _start_mode, 
-                                        _connect_server_address,
-                                        _connect_server_port,
-                                        _user_id,
-                                        _password,
-                                        _lang_id);
+                String params_val = String.Format("{0} logon {1} {2} {3} {4} {5}",
+                                        QuoteArg(_start_mode), 
+                                        QuoteArg(_connect_server_address),
+                                        QuoteArg(_connect_server_port),
+                                        QuoteArg(_user_id),
+                                        QuoteArg(_password),
+                                        QuoteArg(_lang_id));
                 if (_user_id == "ods_empty_user_id")
                 {
-                    params_val = String.Format("{0} logon_not_auto \"{1}\" {2} {3} \"{4}\" {5}",
-                        _start_mode,
-                        _connect_server_address,
-                        _connect_server_port,
-                        _user_id,
-                        _password,
-                        _lang_id);
+                    params_val = String.Format("{0} logon_not_auto {1} {2} {3} {4} {5}",
+                        QuoteArg(_start_mode),
+                        QuoteArg(_connect_server_address),
+                        QuoteArg(_connect_server_port),
+                        QuoteArg(_user_id),
+                        QuoteArg(_password),
+                        QuoteArg(_lang_id));
                 }
 
                 ProcessStartInfo psInfo = new ProcessStartInfo(args, params_val );
@@ -145,6 +146,13 @@ namespace DrasaVia
             {
                 MessageBox.Show(ex.ToString());
             }
+        }
+
+        // 인자 하나로 넘어가도록 따옴표로 감싸고, 안의 따옴표와 그 앞의 역슬래시는 이스케이프한다.
+        private static String QuoteArg(String arg)
+        {
+            arg = Regex.Replace(arg, @"(\\*)""", "$1$1\\\"");
+            return "\"" + Regex.Replace(arg, @"(\\+)$", "$1$1") + "\"";
         }
 
         private void ZipTest()

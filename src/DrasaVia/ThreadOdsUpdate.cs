@@ -192,17 +192,17 @@ namespace DrasaVia
                     return false;
                 }
 
-                FileStream fsOut = File.Open(new_file_path, FileMode.Create, FileAccess.Write, FileShare.None);
-
-
-                int size = zip_in.Read(data, 0, 1024);
-                while (size > 0)
+                using (FileStream fsOut = File.Open(new_file_path, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
-                    fsOut.Write(data, 0, size);
-                    size = zip_in.Read(data, 0, 1024);
-                }
+                    int size = zip_in.Read(data, 0, 1024);
+                    while (size > 0)
+                    {
+                        fsOut.Write(data, 0, size);
+                        size = zip_in.Read(data, 0, 1024);
+                    }
 
-                fsOut.Close();
+                    fsOut.Close();
+                }
 
                 entry_zip = zip_in.GetNextEntry();
             }

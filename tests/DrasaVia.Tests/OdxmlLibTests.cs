@@ -33,6 +33,7 @@ namespace DrasaVia.Tests
             built.AppendChild(root);
 
             String xml = built.GetXml();
+            Assert.Equal('<', xml[0]);
             OdXmlDocument loaded = new OdXmlDocument();
             loaded.LoadXml(xml);
             Assert.Equal("8", loaded.SelectSingleNode("/fenvolix_os_deploy/catalog").GetAttribute("ver"));

@@ -113,10 +113,20 @@ namespace DrasaVia.Tests
                     output = Run("normal", deploy.Host, "127.0.0.1", "9000", "ods_empty_user_id", "secret", "ko");
                     Assert.Contains("normal logon_not_auto 127.0.0.1 9000 ods_empty_user_id secret ko", output);
                     Assert.False(File.Exists(Path.Combine(target, "res", "img", "b.txt")));
+
+                    // 공백과 따옴표가 든 값도 인자 하나로 넘어간다
+                    output = Run("normal", deploy.Host, "127.0.0.1", "9000", "\"kim min\"", "\"pa\\\"ss\"", "ko");
+                    Assert.Contains("normal logon 127.0.0.1 9000 kim min pa\"ss ko", output);
+
+                    // 주소의 역슬래시는 폴더를 나누지 않는다
+                    output = Run("normal", "\"" + deploy.Host + "/deploy\\fenvolix\"", "127.0.0.1", "9000", "alice", "secret", "ko");
+                    Assert.Contains("normal logon 127.0.0.1 9000 alice secret ko", output);
+                    Assert.True(File.Exists(Path.Combine(target + "_deploy_fenvolix", "FenvolixMsng.exe")));
                 }
                 finally
                 {
                     if (Directory.Exists(target)) Directory.Delete(target, true);
+                    if (Directory.Exists(target + "_deploy_fenvolix")) Directory.Delete(target + "_deploy_fenvolix", true);
                 }
             }
         }

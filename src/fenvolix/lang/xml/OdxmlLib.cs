@@ -79,7 +79,7 @@ namespace fenvolix.lang.xml
 
         public String GetXml()
         {
-            return Encoding.UTF8.GetString(this.GetXmlBuf(Encoding.UTF8));
+            return Encoding.UTF8.GetString(this.GetXmlBuf(new UTF8Encoding(false)));
         }
 
         public OdXmlElement CreateElement(String ele_name)
