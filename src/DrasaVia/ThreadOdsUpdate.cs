@@ -31,7 +31,7 @@ namespace DrasaVia
 
         public String _error_str = "";
 
-        public void OnRunThread(object sender123)
+        public void OnRunThread(object state)
         {
             try
             {
@@ -165,7 +165,6 @@ namespace DrasaVia
             while (entry_zip != null)
             {
 
-                String file_fullpath = entry_zip.Name;
                 String new_file_path = _update_target_dir + entry_zip.Name;
 
                 if (sub_fold.Length > 0)
@@ -194,11 +193,11 @@ namespace DrasaVia
 
                 using (FileStream fsOut = File.Open(new_file_path, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
-                    int size = zip_in.Read(data, 0, 1024);
+                    int size = zip_in.Read(data, 0, data.Length);
                     while (size > 0)
                     {
                         fsOut.Write(data, 0, size);
-                        size = zip_in.Read(data, 0, 1024);
+                        size = zip_in.Read(data, 0, data.Length);
                     }
 
                     fsOut.Close();
@@ -239,8 +238,6 @@ namespace DrasaVia
             req.UserAgent = "FenvolixApplication";
             req.Timeout = 3600000;
 
-            Stream req_stream = null;
-            
             System.Net.WebResponse res = null;
             Stream res_stream = null;
             try
@@ -313,7 +310,7 @@ namespace DrasaVia
             //@@ 에러 발생
             if (recv_data.Length > 1)
             {
-                if (recv_data[0] == (Byte)'@' && recv_data[1] == (Byte)'@')
+                if (recv_data[0] == '@' && recv_data[1] == '@')
                 {
                     error_str = Encoding.ASCII.GetString(recv_data);
                     return null;
@@ -326,19 +323,19 @@ namespace DrasaVia
             Byte[] real_data = null;
             try
             {
-                String delf_tagchar = "fenvolix_delemeter_protocol_delemeter";
-                int delf_tagchar_len = delf_tagchar.Length;
+                String delimiter_tag = "fenvolix_delemeter_protocol_delemeter";
+                int delimiter_tag_len = delimiter_tag.Length;
 
-                int start_pos = this.Decode_FindPos(ref recv_data, 0, delf_tagchar, true);
-                int end_pos = this.Decode_FindPos(ref recv_data, recv_data.Length - 1, delf_tagchar, false);
+                int start_pos = this.Decode_FindPos(ref recv_data, 0, delimiter_tag, true);
+                int end_pos = this.Decode_FindPos(ref recv_data, recv_data.Length - 1, delimiter_tag, false);
 
                 
                 if (start_pos >= 0 && end_pos > 0 && end_pos > start_pos)
                 {
-                    int real_data_len = end_pos - ( start_pos + delf_tagchar_len ) ;
+                    int real_data_len = end_pos - ( start_pos + delimiter_tag_len ) ;
 
                     real_data = new byte[real_data_len];
-                    Buffer.BlockCopy(recv_data, start_pos + delf_tagchar_len, real_data, 0, real_data_len);
+                    Buffer.BlockCopy(recv_data, start_pos + delimiter_tag_len, real_data, 0, real_data_len);
                 }
                 else
                 {
