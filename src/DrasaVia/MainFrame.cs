@@ -115,7 +115,7 @@ namespace DrasaVia
                 progressBar1.Value = 100;
 
                 
-                String args = _update_target_path + "FenvolixMsng.exe";
+                String msng_path = _update_target_path + "FenvolixMsng.exe";
                 
                 String params_val = String.Format("{0} logon {1} {2} {3} {4} {5}",
                                         QuoteArg(_start_mode), 
@@ -135,7 +135,7 @@ namespace DrasaVia
                         QuoteArg(_lang_id));
                 }
 
-                ProcessStartInfo psInfo = new ProcessStartInfo(args, params_val );
+                ProcessStartInfo psInfo = new ProcessStartInfo(msng_path, params_val );
                 Process.Start(psInfo);
 
                 
