@@ -16,8 +16,7 @@ namespace DrasaVia
 
         private void _btn_regist_Click(object sender, EventArgs e)
         {
-            RegistryKey rootCurrUser = Registry.LocalMachine; //LocalMachine
-            Boolean result =  Register("ODSRun", AppDomain.CurrentDomain.BaseDirectory + "DrasaVia.exe", "run", rootCurrUser); 
+            Register("ODSRun", AppDomain.CurrentDomain.BaseDirectory + "DrasaVia.exe", "run", Registry.LocalMachine);
         }
 
 
