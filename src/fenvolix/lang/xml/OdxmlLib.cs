@@ -139,16 +139,14 @@ namespace fenvolix.lang.xml
 
         public OdXmlElement GetItem(int i)
         {
-            OdXmlElement item = new OdXmlElement(_xml, _node.ChildNodes[i]);
-            return item;
+            return new OdXmlElement(_xml, _node.ChildNodes[i]);
         }
 
         public OdXmlElement SelectSingleNode(String xpath)
         {
             if (_node.SelectSingleNode(xpath) == null) return null;
 
-            OdXmlElement item = new OdXmlElement(_xml, _node.SelectSingleNode(xpath));
-            return item;
+            return new OdXmlElement(_xml, _node.SelectSingleNode(xpath));
         }
     }
 
